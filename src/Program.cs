@@ -179,12 +179,14 @@ namespace CLSC_Evaluation
                 if (line.Trim().Length == 0)
                     continue;
                 string[] seg = line.Split(new char[] { '\t' }, StringSplitOptions.RemoveEmptyEntries);
-                // A line without exactly four tab-separated fields is reported but still parsed.
-                // With fewer than four fields, reading seg[2] or seg[3] throws. Empty fields are
-                // dropped before counting, so two tabs in a row shift the columns.
+                // A line without exactly four tab-separated fields is reported. One with fewer is
+                // then skipped; one with more is still parsed from its third and fourth fields.
+                // Empty fields are dropped before counting, so two tabs in a row shift the columns.
                 if (seg.Length != 4)
                 {
                     Console.WriteLine("Invalid Line:" + line);
+                    if (seg.Length < 4)
+                        continue;
                 }
                 submission s = new submission();
                 s.id = seg[2];

@@ -127,10 +127,11 @@ namespace CLSC_Evaluation.Tests
                 "   ",
                 "t\tCN\t0000001\tN",          //book 与 music 都有此 id，只算 book
                 "t\tCN\t4003\tP\textra",      //多于四个字段：报告，仍然评测
+                "t\t5\tP",                    //少于四个字段：报告，跳过
                 "t\tCN\t8001\tP",
                 "t\tCN\t8001\tP");            //重复提交计两次
             string expected = Scores("r.txt", "2/2", "1/1", "1/2", "0.8")
-                .Replace("Domain", "Invalid Line:t\tCN\t4003\tP\textra\nDomain");
+                .Replace("Domain", "Invalid Line:t\tCN\t4003\tP\textra\nInvalid Line:t\t5\tP\nDomain");
             Assert.Equal(expected, Run(dir, "-f r.txt"));
         }
     }
