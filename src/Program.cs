@@ -110,7 +110,7 @@ namespace CLSC_Evaluation
                 dvdCorrect+"/"+dvdTotal, 
                 musicCorrect+"/"+musicTotal, 
                 bookCorrect+"/"+bookTotal,
-                (double)(dvdCorrect+musicCorrect+bookCorrect)/(dvdTotal+bookTotal+musicTotal));
+                (double)(dvdCorrect+musicCorrect+bookCorrect)/Math.Max(1, dvdTotal+bookTotal+musicTotal));
         }
 
         //评价一次提交
@@ -165,7 +165,7 @@ namespace CLSC_Evaluation
                 dvdCorrect + "/" + dvdTotal,
                 musicCorrect + "/" + musicTotal,
                 bookCorrect + "/" + bookTotal,
-                (double)(dvdCorrect + musicCorrect + bookCorrect) / (dvdTotal + bookTotal + musicTotal));
+                (double)(dvdCorrect + musicCorrect + bookCorrect) / Math.Max(1, dvdTotal + bookTotal + musicTotal));
             Console.WriteLine();
         }
         //读取结果文件
