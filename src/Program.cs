@@ -265,11 +265,11 @@ namespace CLSC_Evaluation
                     Match m = Regex.Match(item, regStr2);
                     string id = m.Groups["id"].Value;
                     string polarity = m.Groups["polarity"].Value;
-                    string categroy = m.Groups["domain"].Value;
+                    string category = m.Groups["domain"].Value;
                     // The category inside the item must equal the name of the folder it was read
                     // from. A mismatch is only reported, and the folder name is still written as
                     // the domain.
-                    if (categroy != domain)
+                    if (category != domain)
                         Console.WriteLine("Error!");
                     annotationAnswer.WriteLine(domain + "\t" + id + "\t" + polarity);
                 }
